@@ -220,11 +220,11 @@ namespace CustomActions
             }
 
             // On 64-bit Windows 6.1 this gives VCP_V1.5.0_Setup_W7_x64_64bits.exe. On 32-bit
-            // Windows 10 it gives VCP_V1.5.0_Setup_W8x86_32bits.exe.
+            // Windows 10 it gives VCP_V1.5.0_Setup_W8_x86_32bits.exe.
             if (is64)
                 result += "_x64_64bits.exe";
             else
-                result += "x86_32bits.exe";
+                result += "_x86_32bits.exe";
             // Paths are built from the assembly's folder, not the working directory.
             return $"{Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)}\\Drivers\\Virtual Com Driver\\{result}";
         }

@@ -92,15 +92,16 @@ namespace System.Management
         public ManagementObjectCollection Get()
         {
             string text = query.QueryString;
-            StringBuilder name = new StringBuilder();
+            StringBuilder literal = new StringBuilder();
             for (int i = text.IndexOf('\'') + 1; i < text.Length && text[i] != '\''; i++)
             {
                 if (text[i] == '\\')
                     i++;
-                name.Append(text[i]);
+                literal.Append(text[i]);
             }
+            string name = literal.ToString();
             return new ManagementObjectCollection(ManagementObject.ReadPrinters()
-                .Where(printer => printer == name.ToString())
+                .Where(printer => printer == name)
                 .Select(printer => new ManagementObject(printer)).ToList());
         }
     }

@@ -74,9 +74,8 @@ namespace CustomActions
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, printerQuery);
                 ManagementObjectCollection printers = searcher.Get();
                 if (printers.Count != 0)
-                    foreach (var x in printers)
+                    foreach (ManagementObject printer in printers)
                     {
-                        ManagementObject printer = (ManagementObject)x;
                         printer.InvokeMethod("RenamePrinter", new Object[] { newName });
                         // Only the first match is renamed. True means a printer with that name was
                         // found and the call did not throw.

@@ -103,7 +103,7 @@ namespace CustomActions
             base.Install(savedState);
             string fileName = string.Empty;
             int quantityOfAttempts = 0;
-            bool sucess = false;
+            bool success = false;
             #region 录入: 称重打印机驱动
             try
             {
@@ -155,11 +155,11 @@ namespace CustomActions
             // attempt, so this step takes 5 s at best and 25 s at worst.
             do
             {
-                sucess = RenamePrinter(DEFAULT_PRINTER_NAME, CUSTOM_PRINTER_NAME);
+                success = RenamePrinter(DEFAULT_PRINTER_NAME, CUSTOM_PRINTER_NAME);
                 Thread.Sleep(TIMEOUT_IN_BETWEEN_ATTEMPTS);
                 quantityOfAttempts++;
             }
-            while (quantityOfAttempts < QUANTITY_OF_ATTEMPTS_RENAME_PRINTER && !sucess);
+            while (quantityOfAttempts < QUANTITY_OF_ATTEMPTS_RENAME_PRINTER && !success);
 
             #endregion
         }
